@@ -1,0 +1,36 @@
+using System;
+using System.IO;
+
+namespace AlriVex
+{
+    public class CheckCommand:BaseCommand
+    {
+
+        public string Url { get; set; }
+        public string Target { get; set; }
+
+        public void Execute()
+        {
+            string directory = Directory.GetCurrentDirectory();
+            string filePath = Path.Combine(directory, $"{this.Target}.exe");
+            if (!File.Exists(filePath))
+            {
+                Console.WriteLine($"The '{Target}' program does not exist.");
+                return;
+            }
+
+            Version exeVersion = SystemUtil.GetExeVersion(filePath);
+
+            Distribution distribution = GetLatestDistributionAsync(Url).GetAwaiter().GetResult();
+
+            Version latestVerObj = new Version(distribution.Version);
+
+            bool hasNew = ChcekNewUpdate(latestVerObj, exeVersion);
+
+            string res = $"{{ \"Url\":\"{Url}\" ,  \"AppName\":\"{Target}\" ,   \"LatestVer\":\"{latestVerObj.ToString()}\" , \"HasNew\": {hasNew}  , \"AppVer\":\"{exeVersion.ToString()}\"}}";
+            Console.WriteLine(res);
+
+        }
+
+    }
+}
