@@ -13,7 +13,7 @@ namespace AlriVex.Util
 
         public static Version GetMaxVersion(List<Distribution> distributions)
         {
-            var versions = distributions.Select(it => new Version(it.AppVersion)).ToList();
+            var versions = distributions.Select(it => new Version(it.Version)).ToList();
             var max = versions.Max();
             return max;
         }
