@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 
@@ -91,7 +92,7 @@ namespace AlriVex
             Url = url; 
             appContext = context;
 
-            Task.Run(() =>
+            ThreadPool.QueueUserWorkItem(state =>
             {
                 string key = mainCmd.ToUpper();
                 Action<Dictionary<string, string>> handler = CmdAndLaunchScriptMap[key];
