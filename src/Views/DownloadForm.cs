@@ -13,7 +13,6 @@ namespace AlriVex.View
 
         public DownloadForm()
         {
-            Text = "Update";
             ClientSize = new Size(400, 60);
             StartPosition = FormStartPosition.CenterScreen;
             Controls.Add(StatusLabel);
