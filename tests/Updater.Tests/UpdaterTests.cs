@@ -83,12 +83,16 @@ namespace AlriVex.Tests
         }
 
         [Fact]
-        public void InteractiveUpdateAsksDownloadsFromThePackageUrlAndTellsItIsComplete()
+        public void InteractiveUpdateAsksDownloadsFromThePackageUrlClosesTheTargetAndTellsItIsComplete()
         {
             Serve(true, "1.2.0");
+            // Mono names a managed exe's process mono-sgen: a copy of sleep named demo stands for the running target
+            File.Copy("/bin/sleep", Path.Combine(folder, "demo"));
+            var running = Process.Start(Path.Combine(folder, "demo"), "60");
 
-            Run(new[] { "Update", "Update" }, "update", "--host", host, "--target", "demo");
+            Run(new[] { "Update", "Update", "Update" }, "update", "--host", host, "--target", "demo");
 
+            Assert.True(running.HasExited);
             Assert.Equal("1.2.0", TargetVersion());
             Assert.True(File.Exists(Path.Combine(folder, "started.txt")));
         }
