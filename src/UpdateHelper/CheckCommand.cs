@@ -23,6 +23,11 @@ namespace AlriVex
             Version exeVersion = SystemUtil.GetExeVersion(filePath);
 
             Distribution distribution = GetLatestDistributionAsync(Url).GetAwaiter().GetResult();
+            if (distribution == null)
+            {
+                Console.WriteLine("Failed to obtain the remote version list.");
+                return;
+            }
 
             Version latestVerObj = new Version(distribution.Version);
 

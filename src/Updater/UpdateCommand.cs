@@ -168,6 +168,19 @@ namespace AlriVex
 
         private void DownloadCompletedCallback(object sender, AsyncCompletedEventArgs e)
         {
+            if (e.Error != null || e.Cancelled)
+            {
+                Console.WriteLine("下载失败！");
+                if (cmdParams.AutoUpdate)
+                {
+                    SystemUtil.OnForceExit();
+                }
+                else
+                {
+                    appContext.OnUpdateFail(e.Error?.Message ?? "The download was cancelled.");
+                }
+                return;
+            }
             Console.WriteLine("下载完成！");
             var appName = cmdParams.AppName;
             if (cmdParams.AutoUpdate)
@@ -256,10 +269,11 @@ namespace AlriVex
                 appContext.ReportStatus("Copying files in progress...");
             }
 
-            // 覆盖原始文件（排除子文件夹）
+            // 覆盖原始文件（保留子文件夹）
             foreach (var file in Directory.GetFiles(extractPath, "*", SearchOption.AllDirectories))
             {
-                string destinationFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Path.GetFileName(file));
+                string destinationFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file.Substring(extractPath.Length + 1));
+                Directory.CreateDirectory(Path.GetDirectoryName(destinationFile));
                 File.Copy(file, destinationFile, true);
             }
 

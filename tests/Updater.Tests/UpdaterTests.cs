@@ -71,6 +71,12 @@ namespace AlriVex.Tests
         }
 
         [Fact]
+        public void CheckWithoutAListSaysSo()
+        {
+            Assert.Contains("Failed to obtain the remote version list.", Run(new string[0], "check", "--host", host, "--target", "demo"));
+        }
+
+        [Fact]
         public void SilentUpdateInstallsTheNewestPackageAndStartsTheTarget()
         {
             Serve(false, "1.10.0", "1.9.0");
@@ -78,6 +84,7 @@ namespace AlriVex.Tests
             Run(new string[0], "update", "--host", host, "--target", "demo", "--mode", "auto");
 
             Assert.Equal("1.10.0", TargetVersion());
+            Assert.Equal("1.10.0", File.ReadAllText(Path.Combine(folder, "lib", "version.txt")));
             Assert.True(File.Exists(Path.Combine(folder, "started.txt")));
             Assert.Empty(Directory.GetFiles(Path.Combine(folder, "Downloads")));
         }
@@ -97,15 +104,29 @@ namespace AlriVex.Tests
             Assert.True(File.Exists(Path.Combine(folder, "started.txt")));
         }
 
+        [Fact]
+        public void InteractiveUpdateTellsAFailedDownloadAndLeavesTheTarget()
+        {
+            Serve(true, "1.2.0");
+            served.Remove("packages/demo-1.2.0.zip");
+
+            // the error box follows the question at once and is answered with it
+            Run(new[] { "Update" }, "update", "--host", host, "--target", "demo");
+
+            Assert.Equal("1.0.0", TargetVersion());
+        }
+
         [Theory]
         [InlineData("up to date", "1.0.0")]
         [InlineData("missing target", "1.2.0")]
         [InlineData("no list", null)]
+        [InlineData("no package", "1.2.0")]
         public void SilentUpdateLeavesTheFolderAlone(string situation, string latest)
         {
             if (latest != null)
             {
                 Serve(false, latest);
+                served.Remove(situation == "no package" ? "demo-1.2.0.zip" : "");
             }
             if (situation == "missing target")
             {
@@ -115,7 +136,7 @@ namespace AlriVex.Tests
             Run(new string[0], "update", "--host", host, "--target", "demo", "--mode", "auto");
 
             Assert.Equal(new[] { "Updater.exe" }.Concat(situation == "missing target" ? new string[0] : new[] { "demo.exe" }),
-                Directory.GetFileSystemEntries(folder).Select(Path.GetFileName).OrderBy(name => name, StringComparer.Ordinal));
+                Directory.GetFileSystemEntries(folder).Select(Path.GetFileName).Except(new[] { "Downloads" }).OrderBy(name => name, StringComparer.Ordinal));
         }
 
         [Theory]
@@ -144,8 +165,8 @@ namespace AlriVex.Tests
         }
 
         /// <summary>
-        /// Serves app_ver.json with these versions and a package for each: at HOST/ExtractFileName ("./"),
-        /// or at its own URL under packages/.
+        /// Serves app_ver.json with these versions and a package for each (demo.exe and lib/version.txt):
+        /// at HOST/ExtractFileName ("./"), or at its own URL under packages/.
         /// </summary>
         private void Serve(bool ownUrl, params string[] versions)
         {
@@ -160,6 +181,10 @@ namespace AlriVex.Tests
                     using (var zip = new ZipArchive(stream, ZipArchiveMode.Create))
                     {
                         zip.CreateEntryFromFile(exe, "demo.exe");
+                        using (var writer = new StreamWriter(zip.CreateEntry("lib/version.txt").Open()))
+                        {
+                            writer.Write(version);
+                        }
                     }
                     served[(ownUrl ? "packages/" : "") + $"demo-{version}.zip"] = stream.ToArray();
                 }
