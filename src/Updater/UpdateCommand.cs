@@ -155,7 +155,7 @@ namespace AlriVex
             double bytesReceived = double.Parse(e.BytesReceived.ToString());
             double bytesTotal = double.Parse(e.TotalBytesToReceive.ToString());
             double percentage = (bytesReceived / bytesTotal) * 100;
-            int progress = int.Parse(Math.Truncate(percentage).ToString());
+            int progress = (int)Math.Truncate(percentage);
             Console.WriteLine($"下载进度: {percentage:F2}% ({e.BytesReceived}/{e.TotalBytesToReceive} 字节)");
             if (cmdParams.AutoUpdate)
             {

@@ -23,6 +23,7 @@ namespace AlriVex.Tests
         private readonly Dictionary<string, byte[]> served = new Dictionary<string, byte[]>();
         private readonly HttpListener listener = new HttpListener();
         private readonly string host;
+        private int paddingSize;
 
         public UpdaterTests()
         {
@@ -76,9 +77,12 @@ namespace AlriVex.Tests
             Assert.Contains("Failed to obtain the remote version list.", Run(new string[0], "check", "--host", host, "--target", "demo"));
         }
 
-        [Fact]
-        public void SilentUpdateInstallsTheNewestPackageAndStartsTheTarget()
+        [Theory]
+        [InlineData(0)]
+        [InlineData(23000000)] // served with no length: past 21.5 MB, bytes received * 100 leave int's range
+        public void SilentUpdateInstallsTheNewestPackageAndStartsTheTarget(int packagePadding)
         {
+            paddingSize = packagePadding;
             Serve(false, "1.10.0", "1.9.0");
 
             Run(new string[0], "update", "--host", host, "--target", "demo", "--mode", "auto");
@@ -165,7 +169,7 @@ namespace AlriVex.Tests
         }
 
         /// <summary>
-        /// Serves app_ver.json with these versions and a package for each (demo.exe and lib/version.txt):
+        /// Serves app_ver.json with these versions and a package for each (demo.exe, lib/version.txt, padding.bin):
         /// at HOST/ExtractFileName ("./"), or at its own URL under packages/.
         /// </summary>
         private void Serve(bool ownUrl, params string[] versions)
@@ -184,6 +188,12 @@ namespace AlriVex.Tests
                         using (var writer = new StreamWriter(zip.CreateEntry("lib/version.txt").Open()))
                         {
                             writer.Write(version);
+                        }
+                        var padding = new byte[paddingSize];
+                        new Random().NextBytes(padding);
+                        using (var entry = zip.CreateEntry("padding.bin").Open())
+                        {
+                            entry.Write(padding, 0, paddingSize);
                         }
                     }
                     served[(ownUrl ? "packages/" : "") + $"demo-{version}.zip"] = stream.ToArray();

@@ -62,7 +62,7 @@ namespace AlriVex
         {
             downloadForm.RunOnUiThread(() =>
             {
-                downloadForm.ProgressBar.Value = (int)progressPercentage;
+                downloadForm.ProgressBar.Value = Math.Max(0, (int)progressPercentage);
                 downloadForm.StatusLabel.Text = $"Downloading... {bytesReceived}/{totalBytesToReceive} bytes";
             });
         }
