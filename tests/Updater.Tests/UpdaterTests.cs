@@ -130,7 +130,10 @@ namespace AlriVex.Tests
             if (latest != null)
             {
                 Serve(false, latest);
-                served.Remove(situation == "no package" ? "demo-1.2.0.zip" : "");
+            }
+            if (situation == "no package")
+            {
+                served.Remove("demo-1.2.0.zip");
             }
             if (situation == "missing target")
             {
