@@ -18,7 +18,7 @@ namespace AlriVex
         /// <param name="lastestVer"></param>
         /// <param name="targetExeVer"></param>
         /// <returns></returns>
-        public bool ChcekNewUpdate(Version lastestVer, Version targetExeVer)
+        public bool CheckNewUpdate(Version lastestVer, Version targetExeVer)
         {
             // 使用 CompareTo 进行比较
             int comparisonResult = targetExeVer.CompareTo(lastestVer);

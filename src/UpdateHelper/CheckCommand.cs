@@ -31,7 +31,7 @@ namespace AlriVex
 
             Version latestVerObj = new Version(distribution.Version);
 
-            bool hasNew = ChcekNewUpdate(latestVerObj, exeVersion);
+            bool hasNew = CheckNewUpdate(latestVerObj, exeVersion);
 
             string res = $"{{ \"Url\":\"{Url}\" ,  \"AppName\":\"{Target}\" ,   \"LatestVer\":\"{latestVerObj.ToString()}\" , \"HasNew\": {hasNew}  , \"AppVer\":\"{exeVersion.ToString()}\"}}";
             Console.WriteLine(res);

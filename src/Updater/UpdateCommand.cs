@@ -60,7 +60,7 @@ namespace AlriVex
             Version latestVersion = distributions.Select(it => new Version(it.Version)).Max();
             var distribution = distributions.Find(it => it.Version.ToString() == latestVersion.ToString());
 
-            bool hasNew = ChcekNewUpdate(latestVersion, exeVer);
+            bool hasNew = CheckNewUpdate(latestVersion, exeVer);
             if (hasNew)
             {
                 string fileName = distribution.ExtractFileName;
@@ -244,7 +244,7 @@ namespace AlriVex
             }
             else 
             {
-                appContext.OnUpateComplete();
+                appContext.OnUpdateComplete();
             }
         }
         public void ExtractFile(FileInfo zipFile, string extractPath = "extracted") 

@@ -19,7 +19,7 @@ namespace AlriVex
         void ReportDownloadProgress(double progressPercentage, long bytesReceived, long totalBytesToReceive);
         void ReportStatus(string status);
 
-        void OnUpateComplete();
+        void OnUpdateComplete();
 
         void OnUpdateFail(string message);
     }

@@ -72,7 +72,7 @@ namespace AlriVex
             downloadForm.RunOnUiThread(() => downloadForm.StatusLabel.Text = status);
         }
 
-        public void OnUpateComplete()
+        public void OnUpdateComplete()
         {
             Tell("The update is complete.", MessageBoxIcon.Information);
         }
