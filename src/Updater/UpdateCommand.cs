@@ -20,7 +20,7 @@ namespace AlriVex
         private AppContext appContext;
         public UpdateCommand(AppContext appContext, CmdParams cmdParams) 
         {
-            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12 | SslProtocolsExtensions.Tls13;
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12 | SecurityProtocolType.Tls13;
             this.cmdParams = cmdParams;
             this.appContext = appContext;
         }
