@@ -99,7 +99,7 @@ namespace AlriVex
             // 查找最新版本
             var latestVersion = distributions.Select(it => new Version(it.Version)).Max();
 
-            Distribution distribution = distributions.Find(it => it.Version.ToString() == latestVersion.ToString());
+            Distribution distribution = distributions.Find(it => it.Version == latestVersion.ToString());
 
             return distribution;
         }

@@ -72,7 +72,7 @@ namespace AlriVex
                                    .WithHost(Host)
                                    .TargetApp(target)
                                    .SetRequires(requires)
-                                   .SetAutoUpdate(mode.ToUpper() == $"auto".ToUpper())
+                                   .SetAutoUpdate(mode.ToUpper() == "AUTO")
                                    .Build();
 
             command.OnUpdate();

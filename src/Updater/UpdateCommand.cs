@@ -58,7 +58,7 @@ namespace AlriVex
             }
 
             Version latestVersion = distributions.Select(it => new Version(it.Version)).Max();
-            var distribution = distributions.Find(it => it.Version.ToString() == latestVersion.ToString());
+            var distribution = distributions.Find(it => it.Version == latestVersion.ToString());
 
             bool hasNew = CheckNewUpdate(latestVersion, exeVer);
             if (hasNew)
@@ -152,10 +152,9 @@ namespace AlriVex
         }
         private void DownloadProgressCallback(object sender, DownloadProgressChangedEventArgs e)
         {
-            double bytesReceived = double.Parse(e.BytesReceived.ToString());
-            double bytesTotal = double.Parse(e.TotalBytesToReceive.ToString());
+            double bytesReceived = e.BytesReceived;
+            double bytesTotal = e.TotalBytesToReceive;
             double percentage = (bytesReceived / bytesTotal) * 100;
-            int progress = (int)Math.Truncate(percentage);
             Console.WriteLine($"下载进度: {percentage:F2}% ({e.BytesReceived}/{e.TotalBytesToReceive} 字节)");
             if (cmdParams.AutoUpdate)
             {
@@ -249,21 +248,20 @@ namespace AlriVex
         }
         public void ExtractFile(FileInfo zipFile, string extractPath = "extracted") 
         {
-            string extractFolderPath = extractPath;
             // 检查目标文件夹是否存在，如果存在则删除
-            if (Directory.Exists(extractFolderPath))
+            if (Directory.Exists(extractPath))
             {
-                Directory.Delete(extractFolderPath, true);
+                Directory.Delete(extractPath, true);
             }
 
             // 创建新的目标文件夹
-            Directory.CreateDirectory(extractFolderPath);
+            Directory.CreateDirectory(extractPath);
             if (!cmdParams.AutoUpdate)
             {
                 appContext.ReportStatus(zipFile.Name + " Extraction in progress... ");
             }
             // 解压缩到临时文件夹
-            ZipFile.ExtractToDirectory(zipFile.FullName, extractFolderPath);
+            ZipFile.ExtractToDirectory(zipFile.FullName, extractPath);
             if (!cmdParams.AutoUpdate)
             {
                 appContext.ReportStatus("Copying files in progress...");
