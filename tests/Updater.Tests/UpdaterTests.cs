@@ -114,8 +114,7 @@ namespace AlriVex.Tests
             Serve(true, "1.2.0");
             served.Remove("packages/demo-1.2.0.zip");
 
-            // the error box follows the question at once and is answered with it
-            Run(new[] { "Update" }, "update", "--host", host, "--target", "demo");
+            Run(new[] { "Update", "Update" }, "update", "--host", host, "--target", "demo");
 
             Assert.Equal("1.0.0", TargetVersion());
         }
@@ -236,8 +235,10 @@ namespace AlriVex.Tests
             {
                 foreach (var title in dialogs)
                 {
-                    Assert.True(Xdotool($"search --sync --onlyvisible --name ^{title}$"), $"no dialog '{title}'");
-                    for (int i = 0; i < 50 && Xdotool($"search --onlyvisible --name ^{title}$"); i++)
+                    // one window a title: Return is pressed until that window is gone, not the next one
+                    var window = Xdotool($"search --sync --onlyvisible --name ^{title}$")?.Split('\n')[0];
+                    Assert.True(window != null, $"no dialog '{title}'");
+                    for (int i = 0; i < 50 && (Xdotool($"search --onlyvisible --name ^{title}$") ?? "").Split('\n').Contains(window); i++)
                     {
                         Xdotool("key Return");
                         Thread.Sleep(300);
@@ -255,16 +256,17 @@ namespace AlriVex.Tests
             return output.Result;
         }
 
-        private static bool Xdotool(string args)
+        private static string Xdotool(string args)
         {
             using (var process = Process.Start(new ProcessStartInfo("xdotool", args) { UseShellExecute = false, RedirectStandardOutput = true }))
             {
+                var output = process.StandardOutput.ReadToEndAsync();
                 var ended = process.WaitForExit(30000);
                 if (!ended)
                 {
                     process.Kill();
                 }
-                return ended && process.ExitCode == 0;
+                return ended && process.ExitCode == 0 ? output.Result : null;
             }
         }
     }
